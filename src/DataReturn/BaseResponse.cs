@@ -8,7 +8,7 @@ namespace Custom.CeFdll.CeFdllWrap.DataReturn
     {
         int sysError = 0;
         int printerError = 0;
-        public BaseResponse(int prnErr, int sysErr)
+        public BaseResponse(int sysErr, int prnErr)
         {
             this.printerError = prnErr;
             this.sysError = sysErr;

@@ -12,7 +12,7 @@ namespace Custom.CeFdll.CeFdllWrap.DataReturn
         int printerError = 0;
         string data = "";
         int bRead = 0;
-        public ReadPortResponse(int prnErr, int sysErr, string data, int bRead)
+        public ReadPortResponse(int sysErr, int prnErr, string data, int bRead)
         {
             this.printerError = prnErr;
             this.sysError = sysErr;
@@ -53,7 +53,7 @@ namespace Custom.CeFdll.CeFdllWrap.DataReturn
         string verCeF = "";
         Version verWrap;
 
-        public GetVersionResponse(int prnErr, int sysErr, string verCeF, Version verWrap)
+        public GetVersionResponse(int sysErr, int prnErr, string verCeF, Version verWrap)
         {
             this.printerError = prnErr;
             this.sysError = sysErr;
