@@ -18,7 +18,7 @@ namespace Custom.CeFdll.CeFdllWrap.Log
         /// </summary>
         static string GetLogFolder(string fName)
         {
-            return string.Format("{0}\\{1}",
+            return Path.Combine(
                  Environment.GetFolderPath(Environment.SpecialFolder.Personal),
                  fileName
                 );
