@@ -53,16 +53,17 @@ static int open_device(const char *path, const struct termios *t)
 }
 
 static int open_com(int com, unsigned baud, unsigned char parity, unsigned char dataBits,
-                    unsigned char stopBits, unsigned char flow, int *prnErr)
+                    unsigned char stopBits, unsigned char flow)
 {
     static const tcflag_t sizes[] = { CS5, CS6, CS7, CS8 };
+    speed_t s = speed(baud);
     struct termios t = { 0 };
+    if (s == B0 || parity > 2 || dataBits < 5 || dataBits > 8 || (stopBits != 0 && stopBits != 2) || flow > 2)
+        return EINVAL;
     cfmakeraw(&t);
-    if (speed(baud) == B0 || parity > 2 || dataBits < 5 || dataBits > 8 || (stopBits != 0 && stopBits != 2) || flow > 2)
-        return result(EINVAL, prnErr);
-    cfsetispeed(&t, speed(baud));
-    cfsetospeed(&t, speed(baud));
-    t.c_cflag = (t.c_cflag & ~(CSIZE | PARENB | PARODD)) | CLOCAL | CREAD | sizes[dataBits - 5];
+    cfsetispeed(&t, s);
+    cfsetospeed(&t, s);
+    t.c_cflag = (t.c_cflag & ~CSIZE) | CLOCAL | CREAD | sizes[dataBits - 5];
     if (parity)
         t.c_cflag |= PARENB | (parity == 1 ? PARODD : 0);
     if (stopBits == 2)
@@ -73,24 +74,24 @@ static int open_com(int com, unsigned baud, unsigned char parity, unsigned char 
         t.c_iflag |= IXON | IXOFF;
     char path[32];
     snprintf(path, sizeof path, "COM%d", com);
-    return result(open_device(path, &t), prnErr);
+    return open_device(path, &t);
 }
 
-static int open_eth(const char *ip, int port, int *prnErr)
+static int open_eth(const char *ip, int port)
 {
     struct sockaddr_in addr = { .sin_family = AF_INET, .sin_port = htons(port) };
     if (inet_pton(AF_INET, ip, &addr.sin_addr) != 1)
-        return result(EINVAL, prnErr);
+        return EINVAL;
     int s = socket(AF_INET, SOCK_STREAM, 0);
     if (s < 0)
-        return result(errno, prnErr);
+        return errno;
     if (connect(s, (struct sockaddr *)&addr, sizeof addr) < 0) {
         int err = errno;
         close(s);
-        return result(err, prnErr);
+        return err;
     }
     fd = s;
-    return result(0, prnErr);
+    return 0;
 }
 
 int CEFClose(int *prnErr)
@@ -104,24 +105,24 @@ int CEFClose(int *prnErr)
 
 int CEFOpen(int com, unsigned baud, unsigned char parity, unsigned char dataBits, unsigned char stopBits, unsigned char flow, int *prnErr)
 {
-    return fd >= 0 ? result(EBUSY, prnErr) : open_com(com, baud, parity, dataBits, stopBits, flow, prnErr);
+    return result(fd >= 0 ? EBUSY : open_com(com, baud, parity, dataBits, stopBits, flow), prnErr);
 }
 
 int CEFUnsafeOpen(int com, unsigned baud, unsigned char parity, unsigned char dataBits, unsigned char stopBits, unsigned char flow, int *prnErr)
 {
     CEFClose(prnErr);
-    return open_com(com, baud, parity, dataBits, stopBits, flow, prnErr);
+    return result(open_com(com, baud, parity, dataBits, stopBits, flow), prnErr);
 }
 
 int CEFOpenEth(const char *ip, int port, int *prnErr)
 {
-    return fd >= 0 ? result(EBUSY, prnErr) : open_eth(ip, port, prnErr);
+    return result(fd >= 0 ? EBUSY : open_eth(ip, port), prnErr);
 }
 
 int CEFUnsafeOpenEth(const char *ip, int port, int *prnErr)
 {
     CEFClose(prnErr);
-    return open_eth(ip, port, prnErr);
+    return result(open_eth(ip, port), prnErr);
 }
 
 int CEFOpenUSB(const char *printerName, int *prnErr)
