@@ -16,7 +16,7 @@ namespace Custom.CeFdll.CeFdllWrap.Log
         /// <summary>
         /// The path is always built from the fileName constant.
         /// </summary>
-        static string GetLogFolder(string fName)
+        static string GetLogFilePath(string fName)
         {
             return Path.Combine(
                  Environment.GetFolderPath(Environment.SpecialFolder.Personal),
@@ -50,11 +50,11 @@ namespace Custom.CeFdll.CeFdllWrap.Log
             string sNote = @"****************************************************************************************************";
 
             CeFdllWrapLog.DeleteFirstLine(
-                CeFdllWrapLog.GetLogFolder(CeFdllWrapLog.fileName)
+                CeFdllWrapLog.GetLogFilePath(CeFdllWrapLog.fileName)
                 , CeFdllWrapLog.maxFileSize);
 
             // Append mode creates the file when it does not exist yet.
-            FileStream fs = new FileStream(CeFdllWrapLog.GetLogFolder(CeFdllWrapLog.fileName), FileMode.Append);
+            FileStream fs = new FileStream(CeFdllWrapLog.GetLogFilePath(CeFdllWrapLog.fileName), FileMode.Append);
             StreamWriter sw = new StreamWriter(fs);
 
             sw.WriteLine(sNote);
@@ -75,10 +75,10 @@ namespace Custom.CeFdll.CeFdllWrap.Log
                 );
 
             CeFdllWrapLog.DeleteFirstLine(
-                CeFdllWrapLog.GetLogFolder(CeFdllWrapLog.fileName)
+                CeFdllWrapLog.GetLogFilePath(CeFdllWrapLog.fileName)
                 , CeFdllWrapLog.maxFileSize);
 
-            FileStream fs = new FileStream(CeFdllWrapLog.GetLogFolder(CeFdllWrapLog.fileName), FileMode.Append);
+            FileStream fs = new FileStream(CeFdllWrapLog.GetLogFilePath(CeFdllWrapLog.fileName), FileMode.Append);
             StreamWriter sw = new StreamWriter(fs);
 
             sw.WriteLine(sNote);
@@ -99,10 +99,10 @@ namespace Custom.CeFdll.CeFdllWrap.Log
                 );
 
             CeFdllWrapLog.DeleteFirstLine(
-                CeFdllWrapLog.GetLogFolder(CeFdllWrapLog.fileName)
+                CeFdllWrapLog.GetLogFilePath(CeFdllWrapLog.fileName)
                 , CeFdllWrapLog.maxFileSize);
 
-            FileStream fs = new FileStream(CeFdllWrapLog.GetLogFolder(CeFdllWrapLog.fileName), FileMode.Append);
+            FileStream fs = new FileStream(CeFdllWrapLog.GetLogFilePath(CeFdllWrapLog.fileName), FileMode.Append);
             StreamWriter sw = new StreamWriter(fs);
 
             sw.WriteLine(sNote);
